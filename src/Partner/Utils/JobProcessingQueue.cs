@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using BodyshopPartner.Utils.Decoder.EstimateDecoder;
+using static BodyshopPartner.Utils.Decoder.EstimateDecoder;
 using GraphQL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

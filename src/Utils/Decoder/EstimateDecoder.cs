@@ -1,11 +1,8 @@
 using System.IO;
-using Accounting;
-using Insurance;
 using Microsoft.Win32;
 using NLog;
 using BodyshopPartner.Models;
 using BodyshopPartner.Views;
-using BodyshopPartner.Wrappers;
 
 namespace BodyshopPartner.Utils.Decoder
 {

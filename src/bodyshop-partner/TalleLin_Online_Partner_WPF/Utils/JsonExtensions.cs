@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -25,6 +26,14 @@ namespace BodyshopPartner.Utils
             else
             {
                 return new[] { node };
+            }
+        }
+
+        public static void RemovePropertiesByValue(this JToken root, Predicate<JValue> filter)
+        {
+            foreach (var value in root.DescendantsAndSelf().OfType<JValue>().Where(v => v.Parent is JProperty && filter(v)).ToList())
+            {
+                value.Parent.Remove();
             }
         }
     }

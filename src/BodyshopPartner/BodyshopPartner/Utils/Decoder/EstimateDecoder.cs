@@ -3,8 +3,6 @@ using System.IO;
 using DotNetDBF;
 
 using Firebase.Auth;
-using Firebase.Auth.Providers;
-using Firebase.Auth.Repository;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Converters;

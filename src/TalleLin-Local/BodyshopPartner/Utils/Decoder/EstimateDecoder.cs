@@ -3,7 +3,6 @@ using System.Data.Odbc;
 using System.IO;
 using System.Text;
 using System.Threading;
-using BodyshopPartner.Utils.Enums;
 using DotNetDBF;
 using GraphQL;
 using Newtonsoft.Json;

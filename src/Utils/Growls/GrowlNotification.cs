@@ -1,0 +1,6 @@
+namespace BodyshopPartner.Utils.Growls
+{
+    public class GrowlNotification
+    {
+    }
+}
