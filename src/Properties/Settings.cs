@@ -12,7 +12,7 @@ namespace BodyshopPartner.Properties
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         [UserScopedSetting]
-        [DefaultSettingValue("http://localhost:4000/v1/graphql")]
+        [DefaultSettingValue("http://127.0.0.1:4000/v1/graphql")]
         public string GraphQlEndpoint
         {
             get => (string)this[nameof(GraphQlEndpoint)];
