@@ -69,17 +69,24 @@ namespace BodyshopPartner.Views
 
         private void Monitor_Click(object sender, RoutedEventArgs e)
         {
-            if (monitor == null)
+            try
             {
-                monitor = new CIECAMonitor(Settings.Default.CiecaFolder);
+                if (monitor == null)
+                {
+                    monitor = new CIECAMonitor(Settings.Default.CiecaFolder);
+                }
+                else
+                {
+                    monitor.Dispose();
+                    monitor = null;
+                }
+                Changed(nameof(MonitorRunning));
             }
-            else
+            catch (Exception ex)
             {
-                monitor.Dispose();
-                monitor = null;
+                logger.Error(ex, "Unable to start the CIECA monitor.");
+                MessageBox.Show(this, ex.Message, Title);
             }
-            Settings.Default.Save();
-            Changed(nameof(MonitorRunning));
         }
 
         private async void Update_Click(object sender, RoutedEventArgs e)
@@ -96,6 +103,12 @@ namespace BodyshopPartner.Views
                 WindowState = WindowState.Normal;
             }
             base.OnStateChanged(e);
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            Settings.Default.Save();
+            base.OnClosed(e);
         }
 
         private void Changed(string property)

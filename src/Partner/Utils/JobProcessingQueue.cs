@@ -79,6 +79,7 @@ namespace BodyshopPartner.Utils
                 {
                     ThreadPool.UnsafeQueueUserWorkItem(ProcessQueuedItems, null);
                     logger.Error(ex, "Error processing job queue item. ");
+                    break;
                 }
             }
         }
