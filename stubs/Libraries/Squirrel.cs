@@ -13,8 +13,6 @@ namespace Squirrel
 {
     public class ReleaseEntry
     {
-        public string Filename { get; set; }
-
         public Version Version { get; set; }
     }
 
@@ -46,9 +44,9 @@ namespace Squirrel
             return new UpdateInfo
             {
                 ReleasesToApply = releases.Split('\n')
-                    .Select(line => Regex.Match(line, @"^\S+\s+(?<file>\S+-(?<version>\d+(\.\d+)+)-(full|delta)\.nupkg)"))
+                    .Select(line => Regex.Match(line, @"^\S+\s+\S+-(?<version>\d+(\.\d+)+)-full\.nupkg"))
                     .Where(m => m.Success)
-                    .Select(m => new ReleaseEntry { Filename = m.Groups["file"].Value, Version = new Version(m.Groups["version"].Value) })
+                    .Select(m => new ReleaseEntry { Version = new Version(m.Groups["version"].Value) })
                     .Where(r => r.Version > current)
                     .ToList()
             };
