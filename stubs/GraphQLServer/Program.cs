@@ -1,3 +1,4 @@
+// Starts the stand-in online system (OnlineSystem) on a port given as the first argument, seeded from a JSON file.
 using System;
 using System.IO;
 

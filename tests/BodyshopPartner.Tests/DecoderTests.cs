@@ -35,7 +35,8 @@ namespace BodyshopPartner.Tests
         private void Write(string suffix, string[] names, params object[][] rows)
         {
             var fields = names.Select((name, i) => DbfField.Create(name, rows[0][i].GetType())).ToList();
-            using (var writer = new DbfWriter(File.Create(folder + "\\EST1" + suffix), fields))
+            using (var stream = File.Create(folder + "\\EST1" + suffix))
+            using (var writer = new DbfWriter(stream, fields))
             {
                 foreach (var row in rows)
                 {
