@@ -77,6 +77,10 @@ namespace BodyshopPartner.Utils
                 }
                 catch (Exception ex)
                 {
+                    lock (_jobs)
+                    {
+                        _jobs.Dequeue();
+                    }
                     ThreadPool.UnsafeQueueUserWorkItem(ProcessQueuedItems, null);
                     logger.Error(ex, "Error processing job queue item. ");
                     break;
@@ -115,11 +119,11 @@ namespace BodyshopPartner.Utils
             newJob.est_data = item.Job;
             newJob.ownr_name = item.Job.ownr_fn?.Value + " " + item.Job.ownr_ln?.Value;
             newJob.ins_co_nm = item.Job.ins_co_nm?.Value;
-            newJob.vehicle_info = item.Job.vehicle.data.v_model_yr.Value + " " + item.Job.vehicle.data.v_make_desc.Value + " " + item.Job.vehicle.data.v_model_desc.Value;
+            newJob.vehicle_info = item.Job.vehicle?.data?.v_model_yr?.Value + " " + item.Job.vehicle?.data?.v_make_desc?.Value + " " + item.Job.vehicle?.data?.v_model_desc?.Value;
             newJob.clm_no = item.Job.clm_no?.Value;
             newJob.clm_amt = item.Job.clm_total?.Value;
 
-            var vin = await VehicleQueries.GetVehicleUuidByVin(item?.Job?.vehicle?.data?.v_vin.Value ?? "");
+            var vin = await VehicleQueries.GetVehicleUuidByVin(item?.Job?.vehicle?.data?.v_vin?.Value ?? "");
             if (!string.IsNullOrEmpty(vin))
             {
                 newJob.est_data.vehicle = null;

@@ -98,6 +98,7 @@ namespace BodyshopPartner.Utils
             }
             catch (Exception)
             {
+                return;
             }
 
             // Delete last config
