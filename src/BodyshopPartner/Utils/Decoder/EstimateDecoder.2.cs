@@ -1,9 +1,0 @@
-namespace BodyshopPartner.Utils.Decoder
-{
-    internal partial class EstimateDecoder
-    {
-        public static partial class CIECAEstimateImport
-        {
-        }
-    }
-}
