@@ -29,11 +29,11 @@ namespace BodyshopPartner.Utils
             EnableRaisingEvents = true;
             Created += new FileSystemEventHandler(this.Watcher_Created);
             Changed += new FileSystemEventHandler(this.Watcher_Changed);
-            Error += new ErrorEventHandler(this.Wathcer_Error);
+            Error += new ErrorEventHandler(this.Watcher_Error);
             logger.Debug("CIECA Folder watcher initialized for path: {0}", Path);
         }
 
-        private void Wathcer_Error(object sender, ErrorEventArgs e)
+        private void Watcher_Error(object sender, ErrorEventArgs e)
         {
             logger.Error("CIECA monitor encountered an error. Trying to restart. {0}", e.ToString());
             (sender as FileSystemWatcher).EnableRaisingEvents = true;

@@ -19,7 +19,7 @@ namespace BodyshopPartner.Utils
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            throw new NotSupportedException("Two-way binding not supported by ZeroVisibilityConverter");
+            throw new NotSupportedException("Two-way binding not supported by NullVisibilityConverter");
         }
     }
 }

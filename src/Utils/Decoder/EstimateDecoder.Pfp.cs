@@ -71,7 +71,7 @@ namespace BodyshopPartner.Utils.Decoder
                     }
                     catch (IOException ex)
                     {
-                        logger.Trace(ex, "Unable to open LIN file. Retrying. ");
+                        logger.Trace(ex, "Unable to open PFP file. Retrying. ");
                         Thread.Sleep(3 * 1000);
                     }
                 }
