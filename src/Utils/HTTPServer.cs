@@ -62,7 +62,7 @@ namespace BodyshopPartner.Utils
                         logger.Trace(rawResponseXML.ToString());
                         logger.Debug(qbResponse.ToString());
                         hlog(qbResponse.ToString());
-                        var responseItem = new QbResponseItem() {Id = request.Id, Success = qbResponse.StatusCode == "0" || request.OkStatusCodes.Contains(qbResponse.StatusCode)? true:false, ErrorMessage = qbResponse.StatusMessage };
+                        var responseItem = new QbResponseItem() {Id = request.Id, Success = qbResponse.StatusCode == "0" || request.OkStatusCodes.Contains(qbResponse.StatusCode), ErrorMessage = qbResponse.StatusMessage };
                        
                         qbResponseList.Add(responseItem);
                     }

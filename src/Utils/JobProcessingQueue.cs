@@ -1,5 +1,4 @@
 using BodyshopPartner.Utils.Queries;
-using Firebase.Auth;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -113,7 +112,7 @@ namespace BodyshopPartner.Utils
             JsonExtensions.RemovePropertiesByValue((JObject)item.Job, v => v.Type == JTokenType.String && string.IsNullOrEmpty((string)v.Value));
 
             dynamic newJob = new JObject();
-            newJob.uploaded_by = ((FirebaseAuth)Auth.authlink).User.Email;
+            newJob.uploaded_by = Auth.authlink.User.Email;
             newJob.bodyshopid = AppMetaData.ActiveShopId;
             newJob.cieca_id = item.Job.ciecaid;
             newJob.est_data = item.Job;

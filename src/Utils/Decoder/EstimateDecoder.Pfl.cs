@@ -85,7 +85,7 @@ namespace BodyshopPartner.Utils.Decoder
                                         j.rate_la2 = recordObjects[2]; continue;
                                     //GLS
                                     case "LA3":
-                                        if (_source == default(SourceSystem))
+                                        if (_source == SourceSystem.Mitchell)
                                             j.rate_laa = recordObjects[2];
                                         else
                                             j.rate_la3 = recordObjects[2];
